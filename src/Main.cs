@@ -6,8 +6,10 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
+using Android.Locations;
 using System.IO;
 using System.Json;
+using JsonObject = System.Json.JsonObject;
 
 using RestSharp;
 using PushSharp;
@@ -79,6 +81,12 @@ namespace EvbeRo
             }
             
             setupForm();
+
+            LocationManager locationManager = (LocationManager)GetSystemService(Context.LocationService);
+            if (!locationManager.IsProviderEnabled(LocationManager.GpsProvider))
+            {
+                showSettingsAlert();
+            }
         }
 
         protected override void OnResume()
@@ -184,7 +192,7 @@ namespace EvbeRo
             if (ELDEDEXConnectDialogVisible)
                 return;
 
-            View eldedexConnectView = LayoutInflater.Inflate(Resource.Layout.ELDEDEXConnect, null);
+            View eldedexConnectView = LayoutInflater.Inflate(Resource.Layout.alert_dialog_connection_entry, null);
 
             AlertDialog.Builder builder = new AlertDialog.Builder(this);
             builder.SetTitle("ELDEDEX Connect");
@@ -198,7 +206,7 @@ namespace EvbeRo
             dialog.Show();
             ELDEDEXConnectDialogVisible = true;
 
-            EditText connectionEdit = dialog.FindViewById(Resource.Id.txtELDEDEXConnection) as EditText;
+            EditText connectionEdit = dialog.FindViewById(Resource.Id.connectionstring_edit) as EditText;
             connectionEdit.Text = SystemProperties.ELDEDEXConnectionString;
 
             // GetButton returns the button only after the dialog has been shown, which is why this
@@ -358,7 +366,7 @@ namespace EvbeRo
 
             try
             {
-                View loginView = LayoutInflater.Inflate(Resource.Layout.LoginDialog, null);
+                View loginView = LayoutInflater.Inflate(Resource.Layout.alert_dialog_User_Login, null);
 
                 AlertDialog.Builder builder = new AlertDialog.Builder(this);
                 builder.SetTitle("User Login");
@@ -497,7 +505,7 @@ namespace EvbeRo
         private void setupForm()
         {
             btnSelectItem = FindViewById<Button>(Resource.Id.btnSelectItem);
-            btnStartStopTracking = FindViewById<Button>(Resource.Id.btnStartTracking);
+            btnStartStopTracking = FindViewById<Button>(Resource.Id.btnStartStopTracking);
 
             btnSettings = FindViewById<Button>(Resource.Id.btnSettings);
 

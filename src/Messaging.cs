@@ -53,7 +53,7 @@ namespace EvbeRo
 			
 			lstMessages = FindViewById<ListView>(Resource.Id.lstMessages);
 			
-			btnTracking = FindViewById<Button>(Resource.Id.btnMessaging_Tracking);
+			btnTracking = FindViewById<Button>(Resource.Id.btnTracking);
 			btnSend = FindViewById<Button>(Resource.Id.btnSend);
 						
 			txtError = FindViewById<TextView>(Resource.Id.txtError);
@@ -173,7 +173,7 @@ namespace EvbeRo
 		{
 			try
 			{																				
-				View content = LayoutInflater.Inflate(Resource.Layout.PopupEntry_Message, null);
+				View content = LayoutInflater.Inflate(Resource.Layout.alert_dialog_send_message, null);
 				AlertDialog.Builder alertBuilder = new AlertDialog.Builder(this);
 				alertBuilder.SetTitle("Message");
 				alertBuilder.SetView(content);
@@ -188,7 +188,7 @@ namespace EvbeRo
 				dialog.Show();
 				
 				// The dialog's view exists only after Show, so lookups must follow it.
-				EditText txtMessage = dialog.FindViewById(Resource.Id.txtMessage_EditText) as EditText;
+				EditText txtMessage = dialog.FindViewById(Resource.Id.txtMessage) as EditText;
 				
 				Button btnSubmit = dialog.GetButton((int)DialogButtonType.Positive);
 				btnSubmit.Click += delegate(object obj, EventArgs arg) 
@@ -242,12 +242,12 @@ namespace EvbeRo
 		/// </summary>
 		public override View GetView(int position, View convertView, ViewGroup parent)
 		{
-			View view = context.LayoutInflater.Inflate(Resource.Layout.MessageItem, null);
+			View view = context.LayoutInflater.Inflate(Resource.Layout.CustomListItem, null);
 			
 			MessagingEntityItem item = GetItem(position);
 			
-			view.FindViewById<TextView>(Resource.Id.txtMessageItem_Message).Text = item.Message;
-			view.FindViewById<TextView>(Resource.Id.txtMessageItem_TimeAgo).Text = item.TimeAgoText + " from " + item.MessageFrom;
+			view.FindViewById<TextView>(Resource.Id.Text1).Text = item.Message;
+			view.FindViewById<TextView>(Resource.Id.Text2).Text = item.TimeAgoText + " from " + item.MessageFrom;
 			
 			return view;
 		}

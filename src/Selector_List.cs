@@ -33,8 +33,8 @@ namespace EvbeRo
 			base.OnCreate(bundle);
 			SetContentView(Resource.Layout.Selector_List);
 
-			lst = FindViewById<ListView>(Resource.Id.Selector_List_lstAssets);
-			txtSearch = FindViewById<EditText>(Resource.Id.Selector_List_txtAssetSearch);
+			lst = FindViewById<ListView>(Resource.Id.lstItems);
+			txtSearch = FindViewById<EditText>(Resource.Id.txtSearch);
 
 			DataType = Intent.GetStringExtra("DataType");
 
@@ -148,10 +148,10 @@ namespace EvbeRo
 		public override View GetView(int position, View convertView, ViewGroup parent)
 		{
 			// Inflates a fresh row every call, ignoring convertView.
-			var view = context.LayoutInflater.Inflate(Resource.Layout.Select_Asset_List_row, null);
+			var view = context.LayoutInflater.Inflate(Resource.Layout.CustomListItem, null);
 			var item = GetItem(position);
-			view.FindViewById<TextView>(Resource.Id.asset_row_name).Text = item.Text1;
-			view.FindViewById<TextView>(Resource.Id.asset_row_number).Text = item.Text2;
+			view.FindViewById<TextView>(Resource.Id.Text1).Text = item.Text1;
+			view.FindViewById<TextView>(Resource.Id.Text2).Text = item.Text2;
 			return view;
 		}
 	}

@@ -232,6 +232,10 @@ namespace EvbeRo
 			Intent locationServiceIntent = new Intent(this, typeof(LocationService));
 			this.StartService(locationServiceIntent);	
 
+			// The watchdog runs every minute while locations are being taken.
+			AlarmManager alarm = (AlarmManager)GetSystemService(Context.AlarmService);
+			alarm.SetRepeating(AlarmType.RtcWakeup, Java.Lang.JavaSystem.CurrentTimeMillis() + 60000, 60000, PendingIntent.GetService(this, 0, logAlarmIntent, 0));
+
 			// Records when the location service was last (re)started.
 			SystemProperties.LocationTimerDateCheck = DateTime.Now.ToString();
 		}
@@ -244,6 +248,9 @@ namespace EvbeRo
 
                 Intent locationServiceIntent = new Intent(this, typeof(LocationService));
                 this.StopService(locationServiceIntent);
+
+                AlarmManager alarm = (AlarmManager)GetSystemService(Context.AlarmService);
+                alarm.Cancel(PendingIntent.GetService(this, 0, logAlarmIntent, 0));
             }
             catch (Exception)
             {
