@@ -151,7 +151,7 @@ namespace EvbeRo.Tests
 			phone.Do("type txtMessage It's done");
 			phone.Do("click Send");
 			screen = phone.Until("0: It's done | ");
-			Assert.Matches("It's done \\| \\d+ seconds? ago from Bob Driver", screen);
+			Assert.Matches("It's done \\| (one second|\\d+ seconds) ago from Bob Driver", screen);
 			Assert.DoesNotContain("dialog", screen);
 		}
 
