@@ -23,7 +23,7 @@ using Android.Widget;
 namespace Android.Host
 {
 	/// <summary>Unwinds the thread that called JavaSystem.Exit once the app's process has ended.</summary>
-	public class ProcessExit : Exception { }
+	class ProcessExit : Exception { }
 
 	public class Device
 	{
@@ -212,7 +212,7 @@ namespace Android.Host
 		internal Device Alive() => ExitCode == null ? this : throw new InvalidOperationException("the app's process has ended");
 
 		/// <summary>Waits until no request is out and the app has been idle for a moment, so that replies and their callbacks are in.</summary>
-		public void Settle()
+		void Settle()
 		{
 			var end = DateTime.Now.AddSeconds(10);
 			while (DateTime.Now < end && ExitCode == null && (busy > 0 || Requests.Out > 0 || DateTime.Now - idleSince < TimeSpan.FromMilliseconds(300)))
