@@ -34,6 +34,9 @@ namespace Android.Host
 
 		static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
 
+		// Counting starts before any app's first request.
+		static Device() => DiagnosticListener.AllListeners.Subscribe(new Requests());
+
 		public readonly string DataDir;
 		/// <summary>When the app's process ends, end this one too; a test host sets it false and reads ExitCode.</summary>
 		public bool ExitProcess = true;
@@ -51,6 +54,7 @@ namespace Android.Host
 		readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 		readonly Dictionary<int, string> names = new Dictionary<int, string>();
 		readonly Dictionary<string, string[]> values = new Dictionary<string, string[]>();
+		readonly ConcurrentDictionary<int, XElement> layouts = new ConcurrentDictionary<int, XElement>();
 		readonly Type[] components;
 
 		readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
@@ -224,8 +228,6 @@ namespace Android.Host
 		{
 			internal static int Out;
 
-			static Requests() => DiagnosticListener.AllListeners.Subscribe(new Requests());
-
 			public void OnNext(DiagnosticListener listener)
 			{
 				if (listener.Name == "HttpHandlerDiagnosticListener")
@@ -246,7 +248,8 @@ namespace Android.Host
 
 		// ---- resources ----
 
-		internal View Inflate(int layout, Context context) => Build(XDocument.Load(Path.Combine(resources, "layout", names[layout] + ".axml")).Root, context);
+		internal View Inflate(int layout, Context context) =>
+			Build(layouts.GetOrAdd(layout, id => XDocument.Load(Path.Combine(resources, "layout", names[id] + ".axml")).Root), context);
 
 		View Build(XElement element, Context context)
 		{
