@@ -48,9 +48,11 @@ namespace EvbeRo
 
 				try
 				{
-					// Rebooting needs root through su; when su cannot be started Exec throws and
-					// the catch falls back to restarting only this app.
-					Java.Lang.Runtime.GetRuntime().Exec(new string[] { "su", "-c", "reboot now" });
+					// Rebooting needs root through su; when su cannot be started Exec throws, and
+					// when root is refused su ends with a failure code; either way the catch falls
+					// back to restarting only this app.
+					if (Java.Lang.Runtime.GetRuntime().Exec(new string[] { "su", "-c", "reboot now" }).WaitFor() != 0)
+						throw new Exception("su -c reboot now failed");
 				}
 				catch (Exception)
 				{

@@ -411,10 +411,23 @@ namespace EvbeRo
                             {
                                 // JsonValue converts implicitly to int and string here.
                                 // CurrentContactID must be numeric and AccessToken a string, or
-                                // the assignment throws.
-                                var json = JsonValue.Parse(res.Content);
-                                SystemProperties.CurrentContactID = json["CurrentContactID"];
-                                SystemProperties.AccessToken = json["AccessToken"];
+                                // the assignment throws and the reply counts as a wrong address.
+                                try
+                                {
+                                    var json = JsonValue.Parse(res.Content);
+                                    SystemProperties.CurrentContactID = json["CurrentContactID"];
+                                    SystemProperties.AccessToken = json["AccessToken"];
+                                }
+                                catch (Exception ex)
+                                {
+                                    Android.Util.Log.Info("ELDEDEX Tracking", "Main.ShowLogon(): ERROR OCCURRED: " + ex.Message);
+                                    RunOnUiThread(() =>
+                                    {
+                                        Toast.MakeText(this, "Invalid ELDEDEX Connection", ToastLength.Short).Show();
+                                        showELDEDEXConnect();
+                                    });
+                                    return;
+                                }
                                 SystemProperties.Username = txtUserName.Text;
                                 SystemProperties.Password = txtPassword.Text;
 
@@ -465,9 +478,22 @@ namespace EvbeRo
                     }
                     else
                     {
-                        var json = JsonValue.Parse(res.Content);
-                        SystemProperties.CurrentContactID = json["CurrentContactID"];
-                        SystemProperties.AccessToken = json["AccessToken"];
+                        try
+                        {
+                            var json = JsonValue.Parse(res.Content);
+                            SystemProperties.CurrentContactID = json["CurrentContactID"];
+                            SystemProperties.AccessToken = json["AccessToken"];
+                        }
+                        catch (Exception ex)
+                        {
+                            Android.Util.Log.Info("ELDEDEX Tracking", "Main.ValidateLogon(): ERROR OCCURRED: " + ex.Message);
+                            RunOnUiThread(() =>
+                            {
+                                Toast.MakeText(this, "Invalid ELDEDEX Connection", ToastLength.Short).Show();
+                                showELDEDEXConnect();
+                            });
+                            return;
+                        }
                         RunOnUiThread(() =>
                         {
                             StartTrackingOnStartup();
@@ -696,6 +722,10 @@ namespace EvbeRo
                 }
                 else
                 {
+                    // "Track Me" takes the logged-in contact's ID here, since the type may have
+                    // been selected before the login, while CurrentContactID was still 0.
+                    if (SystemProperties.EntityTrackingType == "Track Me")
+                        SystemProperties.EntityTrackingID = SystemProperties.CurrentContactID;
                     StartTrackingService();
                     SystemProperties.IsTracking = true;
                 }

@@ -120,13 +120,14 @@ namespace EvbeRo
 					{
 			 			try
 			 			{							 							 	
-							// A null Data from a failed or unparsable response throws here and is
-							// swallowed, but the timer still restarts and the dialog is still
+							// A null Data from a failed or unparsable response throws here and the
+							// error is shown, but the timer still restarts and the dialog is still
 							// dismissed below.
 							if (response.Data.Count() == 0)
 							{
 								txtError.Visibility = ViewStates.Visible;
 								txtError.Text = "No messages for item being tracked.";
+								lstMessages.Adapter = null;
 							}
 							else
 							{
@@ -139,7 +140,11 @@ namespace EvbeRo
 								RunOnUiThread(new Java.Lang.Runnable(setupAdapter));		
 							}
 			 				
-			 			}catch(Exception){ }
+			 			}catch(Exception)
+						{
+							txtError.Visibility = ViewStates.Visible;
+							txtError.Text = "Messages could not be loaded.";
+						}
 						
 						refreshTimer.Start();
 						progress.Dismiss();
@@ -214,6 +219,16 @@ namespace EvbeRo
 						client.ExecuteAsync(request, response => {
 							
 							progress.Dismiss();
+							
+							// A failed send keeps the dialog open with the typed message, so it can be sent again.
+							if (response.StatusCode != System.Net.HttpStatusCode.OK)
+							{
+								RunOnUiThread(() =>
+								{
+									Toast.MakeText(this, "The message could not be sent.", ToastLength.Short).Show();
+								});
+								return;
+							}
 							
 							dialog.Dismiss();
 							

@@ -50,9 +50,10 @@ namespace EvbeRo
 				}			
 			}
 
-			// Throws when extras or "alert" are missing, since both are dereferenced without the
-			// checks used above.
-			if (intent.Extras.Get("alert").ToString().Contains("RestartMain()"))	
+			// A message without extras or without an "alert" entry reads as an empty alert.
+			string alert = intent.Extras?.Get("alert")?.ToString() ?? "";
+
+			if (alert.Contains("RestartMain()"))	
 			{
 				Log.Info("ELDEDEX Tracking", "PushNotification(): RestartMain()");
 				SystemProperties.writeLogToFile("PushNotification(): RestartMain()");							
@@ -82,16 +83,17 @@ namespace EvbeRo
 					Java.Lang.JavaSystem.Exit(2);
 				}
 			}
-			else if (intent.Extras.Get("alert").ToString().Contains("RestartPhone()"))	
+			else if (alert.Contains("RestartPhone()"))	
 			{
 				Log.Info("ELDEDEX Tracking", "PushNotification(): RestartPhone()");
 				SystemProperties.writeLogToFile("PushNotification(): RestartPhone()");						
 				
 				try
 				{
-					// Rebooting needs root; without su the catch applies the same restart as
-					// RestartMain().
-					Java.Lang.Runtime.GetRuntime().Exec(new string[] { "su", "-c", "reboot now" });
+					// Rebooting needs root; without su, or when root is refused, the catch applies
+					// the same restart as RestartMain().
+					if (Java.Lang.Runtime.GetRuntime().Exec(new string[] { "su", "-c", "reboot now" }).WaitFor() != 0)
+						throw new Exception("su -c reboot now failed");
 				}
 				catch (Exception)
 				{
@@ -120,7 +122,7 @@ namespace EvbeRo
 			else
 			{
 				// Any alert without a restart command is shown to the user as a notification.
-				createNotification("Incoming ELDEDEX Tracking Message", intent.Extras.Get("alert").ToString());	
+				createNotification("Incoming ELDEDEX Tracking Message", alert);	
 			}			
 		}
 		

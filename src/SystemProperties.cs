@@ -46,16 +46,17 @@ namespace EvbeRo
                     string filePath = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "log_" + DateTime.Now.ToString("ddMMyyyy") + ".txt");
                     // The true argument opens the file in append mode, so earlier lines of the
                     // same day are kept.
-                    System.IO.StreamWriter file = new System.IO.StreamWriter(filePath, true);
+                    using System.IO.StreamWriter file = new System.IO.StreamWriter(filePath, true);
                     file.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + "] " + logText);
                     file.Close();
-                    // This is only reached on success. If WriteLine or Close throws, the flag
-                    // stays true and every later call skips logging until the process restarts.
+                    // This is only reached on success. If a write throws, the catch clears the
+                    // flag and the using declaration closes the file.
                     logWriteFlag = false;
                 }
             }
             catch (Exception)
             {
+                logWriteFlag = false;
             }
         }
 
@@ -452,11 +453,12 @@ namespace EvbeRo
 
         /// <summary>
         /// Handler attached by the currentDialog setter; it clears the shared reference once the
-        /// dialog is dismissed.
+        /// dialog it holds is dismissed.
         /// </summary>
         public static void DismissDialog(object sender, System.EventArgs e)
         {
-            currentDialog = null;
+            if (sender == m_currentDialog)
+                currentDialog = null;
         }
 
         /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 namespace EvbeRo.Tests
@@ -25,16 +27,26 @@ namespace EvbeRo.Tests
 		}
 
 		[Fact]
-		public void LogIn_RefusesAnEmptyFieldOrWrongPasswordThenShowsMain()
+		public void LogIn_RefusesAnEmptyFieldOrWrongPasswordOrAWebPageThenShowsMain()
 		{
 			using var phone = new Phone().Start();
+			// An address that passes the connection check but answers the login with a web page, as a proxy's error page.
+			using var proxy = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+			proxy.MapFallback((HttpContext c) => c.Request.Query["ActionName"] == "IsSecurityOn" ? Results.Text("true") : Results.Text("<html>Bad Gateway</html>", "text/html", null, 502));
+			proxy.StartAsync().Wait();
 			phone.Until("ELDEDEX Connect");
-			phone.Do("type connectionstring_edit " + phone.Server.Url);
+			phone.Do("type connectionstring_edit " + proxy.Urls.First());
 			phone.Do("click OK");
 			phone.Until("User Login");
 			phone.Do("type txtUserName bob");
 			phone.Do("click OK");
 			phone.Until("toast: You must enter a User Name and Password.");
+			phone.Do("type txtPassword secret");
+			phone.Do("click OK");
+			phone.Until("toast: Invalid ELDEDEX Connection");
+			phone.Do("type connectionstring_edit " + phone.Server.Url);
+			phone.Do("click OK");
+			Assert.Contains("User Login", phone.Until("dialog \"ELDEDEX Connect\"", present: false));
 			phone.Do("type txtPassword wrong");
 			phone.Do("click OK");
 			Assert.Contains("User Login", phone.Until("toast: Invalid login details supplied"));
@@ -60,12 +72,18 @@ namespace EvbeRo.Tests
 			phone.Until("dialog", present: false);
 		}
 
-		[Fact]
-		public void Restart_WithTheSavedLogin_GoesToMainAndResumesTracking()
+		[Theory]
+		[InlineData("ABC-123 - Delivery Van")]
+		[InlineData("")]
+		public void Restart_WithTheSavedLogin_GoesToMainAndResumesTracking(string tracked)
 		{
-			using var phone = new Phone().LoggedIn().Tracking();
+			using var phone = new Phone().LoggedIn();
+			if (tracked == "")
+				phone.Do("click btnStartStopTracking");
+			else
+				phone.Tracking();
 			phone.Start().Do("gps -33.8688 151.2093");
-			var screen = phone.Until("toast: Now Tracking ABC-123 - Delivery Van.");
+			var screen = phone.Until("toast: Now Tracking " + tracked + ".");
 			Assert.DoesNotContain("dialog", screen);
 			phone.Until("notification 64: ELDEDEXTrackingService");
 			phone.MoreFixes();
@@ -153,6 +171,11 @@ namespace EvbeRo.Tests
 			screen = phone.Until("0: It's done | ");
 			Assert.Matches("It's done \\| (one second|\\d+ seconds) ago from Bob Driver", screen);
 			Assert.DoesNotContain("dialog", screen);
+			phone.Server.App.StopAsync().Wait();
+			phone.Do("click btnSend");
+			phone.Do("type txtMessage On my way");
+			phone.Do("click Send");
+			Assert.Contains("EditText txtMessage: \"On my way\"", phone.Until("toast: The message could not be sent."));
 		}
 
 		[Fact]
@@ -188,6 +211,8 @@ namespace EvbeRo.Tests
 		{
 			using var phone = new Phone().LoggedIn();
 			phone.Until("notification 1: ELDEDEX Tracking System Registered...");
+			phone.Do("push title=Hello");
+			phone.Until("notification 1: Incoming ELDEDEX Tracking Message - ");
 			phone.Do("push alert=Call the office");
 			phone.Until("notification 1: Incoming ELDEDEX Tracking Message - Call the office");
 			phone.Do("tap 1");

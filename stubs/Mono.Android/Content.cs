@@ -134,7 +134,10 @@ namespace Android.Content
 				{
 					foreach (var change in changes)
 						preferences.values[change.Key] = change.Value;
-					File.WriteAllText(preferences.file, JsonSerializer.Serialize(preferences.values));
+					// Written aside and moved in place, so that a process starting meanwhile never reads half a file.
+					var written = preferences.file + "." + Guid.NewGuid().ToString("N");
+					File.WriteAllText(written, JsonSerializer.Serialize(preferences.values));
+					File.Move(written, preferences.file, true);
 				}
 				return true;
 			}
@@ -264,7 +267,13 @@ namespace Java.Lang
 	public class Runtime
 	{
 		public static Runtime GetRuntime() => new Runtime();
-		public void Exec(string[] progArray) => throw new Java.IO.IOException("Cannot run program \"" + progArray[0] + "\": error=2, No such file or directory");
+		public Process Exec(string[] progArray) => throw new Java.IO.IOException("Cannot run program \"" + progArray[0] + "\": error=2, No such file or directory");
+	}
+
+	/// <summary>A started command; none is ever started here.</summary>
+	public abstract class Process
+	{
+		public abstract int WaitFor();
 	}
 
 	public class Runnable
