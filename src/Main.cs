@@ -26,7 +26,7 @@ namespace EvbeRo
     {
 
         const string TAG = "ELDEDEX Tracking System";
-        public const int SELECTED_ENITTY_REQUESTID = 1;
+        public const int SELECTED_ENTITY_REQUESTID = 1;
 
         Button btnSelectItem;
         Button btnStartStopTracking;
@@ -589,7 +589,7 @@ namespace EvbeRo
             else if (SystemProperties.EntityTrackingType == "Track People")
                 selectList.PutExtra("DataType", "People");
             
-            StartActivityForResult(selectList, SELECTED_ENITTY_REQUESTID);
+            StartActivityForResult(selectList, SELECTED_ENTITY_REQUESTID);
         }
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
@@ -598,7 +598,7 @@ namespace EvbeRo
 
             switch (requestCode)
             {
-                case SELECTED_ENITTY_REQUESTID:
+                case SELECTED_ENTITY_REQUESTID:
                     // A cancelled selector can return null data. The previous choice is then kept,
                     // while the button is still refreshed.
                     if (data != null)

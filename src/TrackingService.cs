@@ -164,7 +164,7 @@ namespace EvbeRo
             try
             {
                 string[] timeSection;
-                Boolean bTimeSpan = false;
+                Boolean spansMidnight = false;
                 if (!SystemProperties.DisableTrackingChecked)
                 {
                     return false;
@@ -198,16 +198,16 @@ namespace EvbeRo
                 // 22:00 to 06:00.
                 if (chkFromTime > chkToTime)
                 {
-                    bTimeSpan = true;
+                    spansMidnight = true;
                 }
 
                 // The bounds are strict, so the exact from and to minutes themselves count as
                 // outside. A window with from equal to to never disables tracking.
-                if (bTimeSpan == false && DateTime.Compare(currentTime, chkFromTime) > 0 && DateTime.Compare(currentTime, chkToTime) < 0)
+                if (spansMidnight == false && DateTime.Compare(currentTime, chkFromTime) > 0 && DateTime.Compare(currentTime, chkToTime) < 0)
                 {
                     return true;
                 }
-                else if (bTimeSpan == true)
+                else if (spansMidnight == true)
                 {
                     // For 22:00 to 06:00, both 23:30 and 05:00 match, but 12:00 does not.
                     if (DateTime.Compare(currentTime, chkFromTime) > 0 || DateTime.Compare(currentTime, chkToTime) < 0)
