@@ -64,10 +64,9 @@ namespace EvbeRo
 					
 					PendingIntent pi = PendingIntent.GetActivity(this, 0, new Intent(this, typeof(Main)), PendingIntentFlags.CancelCurrent);
 					
-					AlarmManager mgr = (AlarmManager)GetSystemService(Context.AlarmService);
 					// The start of Main is scheduled before the process exits, so the alarm, kept
 					// by the system, is what brings the app back about five seconds later.
-					mgr.Set(AlarmType.Rtc, Java.Lang.JavaSystem.CurrentTimeMillis() + 5000, pi);
+					alarm.Set(AlarmType.Rtc, Java.Lang.JavaSystem.CurrentTimeMillis() + 5000, pi);
 					
 					Java.Lang.JavaSystem.Exit(2);
 				}

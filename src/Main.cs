@@ -237,12 +237,10 @@ namespace EvbeRo
                         // change and call into checkRego() is posted back through RunOnUiThread.
                         client.ExecuteAsync(request, response =>
                         {
-                            RestResponse res = (RestResponse)response;
-
                             // The server's reply must contain either "true" or "false". Anything
                             // else, including a null body from a failed request, is treated as a
                             // wrong address, and the dialog stays open so the user can correct it.
-                            if(res.Content == null || !(res.Content.ToString().Contains("true") || res.Content.ToString().Contains("false")))
+                            if(response.Content == null || !(response.Content.Contains("true") || response.Content.Contains("false")))
                             {
                                 RunOnUiThread(() =>
                                 {
@@ -259,7 +257,7 @@ namespace EvbeRo
                                     // security is off, fixed credentials are stored so that
                                     // checkRego() finds a username and password and the logon step
                                     // can still run.
-                                    if (res.Content.ToString().Contains("false"))
+                                    if (response.Content.Contains("false"))
                                     {
                                         SystemProperties.Username = "admin";
                                         SystemProperties.Password = "admin";
@@ -299,9 +297,7 @@ namespace EvbeRo
                 // pre-filled there.
                 client.ExecuteAsync(request, response =>
                 {
-                    RestResponse res = (RestResponse)response;
-
-                    if (res.Content == null || !(res.Content.ToString().Contains("true") || res.Content.ToString().Contains("false")))
+                    if (response.Content == null || !(response.Content.Contains("true") || response.Content.Contains("false")))
                     {
                         RunOnUiThread(() =>
                         {
@@ -314,7 +310,7 @@ namespace EvbeRo
                     {
                         RunOnUiThread(() =>
                         {
-                            if (res.Content.ToString().Contains("false"))
+                            if (response.Content.Contains("false"))
                             {
                                 SystemProperties.Username = "admin";
                                 SystemProperties.Password = "admin";
@@ -397,10 +393,8 @@ namespace EvbeRo
                         request.AddParameter("text/xml", BuildLogonBody(txtUserName.Text, txtPassword.Text), ParameterType.RequestBody);
                         client.ExecuteAsync(request, response =>
                         {
-                            RestResponse res = (RestResponse)response;
-
                             //result is INVALID LOGIN or blank
-                            if (res.Content == "null" || res.Content == "" || res.Content.ToString().Contains("INVALID LOGIN"))
+                            if (response.Content == "null" || response.Content == "" || response.Content.Contains("INVALID LOGIN"))
                             {
                                 RunOnUiThread(() =>
                                 {
@@ -414,7 +408,7 @@ namespace EvbeRo
                                 // the assignment throws and the reply counts as a wrong address.
                                 try
                                 {
-                                    var json = JsonValue.Parse(res.Content);
+                                    var json = JsonValue.Parse(response.Content);
                                     SystemProperties.CurrentContactID = json["CurrentContactID"];
                                     SystemProperties.AccessToken = json["AccessToken"];
                                 }
@@ -466,10 +460,8 @@ namespace EvbeRo
 
                 client.ExecuteAsync(request, response =>
                 {
-                    RestResponse res = (RestResponse)response;
-
                     //result is INVALID LOGIN or blank
-                    if (res.Content == "null" || res.Content == "" || res.Content.ToString().Contains("INVALID LOGIN"))
+                    if (response.Content == "null" || response.Content == "" || response.Content.Contains("INVALID LOGIN"))
                     {
                         RunOnUiThread(() =>
                         {
@@ -480,7 +472,7 @@ namespace EvbeRo
                     {
                         try
                         {
-                            var json = JsonValue.Parse(res.Content);
+                            var json = JsonValue.Parse(response.Content);
                             SystemProperties.CurrentContactID = json["CurrentContactID"];
                             SystemProperties.AccessToken = json["AccessToken"];
                         }
