@@ -403,25 +403,8 @@ namespace EvbeRo
                             }
                             else
                             {
-                                // JsonValue converts implicitly to int and string here.
-                                // CurrentContactID must be numeric and AccessToken a string, or
-                                // the assignment throws and the reply counts as a wrong address.
-                                try
-                                {
-                                    var json = JsonValue.Parse(response.Content);
-                                    SystemProperties.CurrentContactID = json["CurrentContactID"];
-                                    SystemProperties.AccessToken = json["AccessToken"];
-                                }
-                                catch (Exception ex)
-                                {
-                                    Android.Util.Log.Info("ELDEDEX Tracking", "Main.ShowLogon(): ERROR OCCURRED: " + ex.Message);
-                                    RunOnUiThread(() =>
-                                    {
-                                        Toast.MakeText(this, "Invalid ELDEDEX Connection", ToastLength.Short).Show();
-                                        showELDEDEXConnect();
-                                    });
+                                if (!StoreLogonReply(response.Content))
                                     return;
-                                }
                                 SystemProperties.Username = txtUserName.Text;
                                 SystemProperties.Password = txtPassword.Text;
 
@@ -470,22 +453,8 @@ namespace EvbeRo
                     }
                     else
                     {
-                        try
-                        {
-                            var json = JsonValue.Parse(response.Content);
-                            SystemProperties.CurrentContactID = json["CurrentContactID"];
-                            SystemProperties.AccessToken = json["AccessToken"];
-                        }
-                        catch (Exception ex)
-                        {
-                            Android.Util.Log.Info("ELDEDEX Tracking", "Main.ValidateLogon(): ERROR OCCURRED: " + ex.Message);
-                            RunOnUiThread(() =>
-                            {
-                                Toast.MakeText(this, "Invalid ELDEDEX Connection", ToastLength.Short).Show();
-                                showELDEDEXConnect();
-                            });
+                        if (!StoreLogonReply(response.Content))
                             return;
-                        }
                         RunOnUiThread(() =>
                         {
                             StartTrackingOnStartup();
@@ -504,6 +473,32 @@ namespace EvbeRo
             {
                 Android.Util.Log.Info("ELDEDEX Tracking", "Main.ValidateLogon(): ERROR OCCURRED: " + ex.Message);
                 showELDEDEXConnect();
+            }
+        }
+
+        /// <summary>
+        /// Stores the contact ID and access token from a login reply. JsonValue converts implicitly
+        /// to int and string here: CurrentContactID must be numeric and AccessToken a string, or the
+        /// assignment throws, the reply counts as a wrong address and the user is asked for it again.
+        /// </summary>
+        private bool StoreLogonReply(string reply)
+        {
+            try
+            {
+                var json = JsonValue.Parse(reply);
+                SystemProperties.CurrentContactID = json["CurrentContactID"];
+                SystemProperties.AccessToken = json["AccessToken"];
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Android.Util.Log.Info("ELDEDEX Tracking", "Main.StoreLogonReply(): ERROR OCCURRED: " + ex.Message);
+                RunOnUiThread(() =>
+                {
+                    Toast.MakeText(this, "Invalid ELDEDEX Connection", ToastLength.Short).Show();
+                    showELDEDEXConnect();
+                });
+                return false;
             }
         }
 
